@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace ValriZo.Tests
+{
+    /// <summary>
+    /// Starts the stand-in viewer (stubs/viewer, built beside the tests) and ends it on Dispose.
+    /// </summary>
+    sealed class Viewer : IDisposable
+    {
+        readonly Process process;
+
+        public Viewer()
+        {
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DisplayLog.exe");
+            process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false });
+            for (int i = 0; i < 200 && Log.LogForm_GetState() == "EXIT"; i++)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>What the window shows: font size, button caption (empty while hidden), coloured text.</summary>
+        public string State()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "user32-standin", process.Id.ToString());
+            using (var client = new TcpClient("127.0.0.1", int.Parse(File.ReadAllText(file))))
+            using (var stream = client.GetStream())
+            {
+                stream.Write(Encoding.UTF8.GetBytes("S\n"), 0, 2);
+                return new StreamReader(stream, Encoding.UTF8).ReadToEnd().TrimEnd('\n');
+            }
+        }
+
+        /// <summary>Clicks the pause button through the window, as a user would.</summary>
+        public void PressButton()
+        {
+            Run("xdotool", "search --sync --onlyvisible --pid " + process.Id + " --name DisplayLogOfSmartCard mousemove --window %1 40 15 click 1");
+        }
+
+        static void Run(string file, string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
+                p.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
+    }
+}
