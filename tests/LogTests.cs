@@ -14,7 +14,7 @@ namespace ValriZo.Tests
         [Fact]
         public void LogFrameStartFindsTheViewerAndShowsTheButton()
         {
-            Assert.Equal(";button=;", viewer.State().Substring(viewer.State().IndexOf(';')));
+            Assert.Equal("button=;", viewer.Shown());
             Assert.Equal("OK", Log.LogFrame_Start());
             Assert.Contains(";button=暂停;", viewer.State());
         }

@@ -34,6 +34,9 @@ namespace ValriZo.Tests
             }
         }
 
+        /// <summary>The state without the font size.</summary>
+        public string Shown() => State().Substring(State().IndexOf(";button=") + 1);
+
         /// <summary>Clicks the pause button through the window, as a user would.</summary>
         public void PressButton()
         {
