@@ -65,9 +65,18 @@ namespace ValriZo.Tests
         [Fact]
         public void PcInfoIsHexOfWhatThePcTells()
         {
-            string info = SM4.GetPcInfo();
-            Assert.Equal(HDStr.ByteArrary2HexStr(System.Text.Encoding.Default.GetBytes("unknowunknowunknow")), info);
-            Assert.Equal(128, Hash.SHA512_Calc(info).Length);
+            Assert.Equal(HDStr.ByteArrary2HexStr(System.Text.Encoding.Default.GetBytes("unknowunknowunknow")), SM4.GetPcInfo());
+        }
+
+        [Fact]
+        public void HashAndRsaBehindTheLicenceCheck()
+        {
+            Assert.Equal("DDAF35A193617ABACC417349AE20413112E6FA4E89A97EA20A9EEEE64B55D39A2192992A274FC1A836BA3C23A3FEEBBD"
+                + "454D4423643CE80E2A9AC94FA54CA49F", Hash.SHA512_Calc("61 62 63"));
+            Assert.Equal("0AE6", RSA.RSA_Calc("41", "11", "0CA1"));
+            Assert.Equal("0041", RSA.RSA_Calc("0AE6", "0AC1", "0CA1"));
+            Assert.Equal("0008", RSA.RSA_Calc("2", "3", "FF0D"));
+            Assert.ThrowsAny<FormatException>(() => RSA.RSA_Calc("41", "<RSA_PRIVATE_MODULUS>", "0CA1"));
         }
     }
 }

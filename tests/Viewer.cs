@@ -40,7 +40,10 @@ namespace ValriZo.Tests
         /// <summary>Clicks the pause button through the window, as a user would.</summary>
         public void PressButton()
         {
+            string before = Shown();
             Run("xdotool", "search --sync --onlyvisible --pid " + process.Id + " --name DisplayLogOfSmartCard mousemove --window %1 40 15 click 1");
+            for (int i = 0; i < 100 && Shown() == before; i++)
+                Thread.Sleep(50);
         }
 
         static void Run(string file, string args)
