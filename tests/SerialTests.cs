@@ -93,6 +93,8 @@ namespace ValriZo.Tests
                 Assert.Equal("AA0012B0" + new string('0', 42) + "6C", IT8510.SendAndRecive("99"));
             }
             finally { IT8510.Disconnect(); }
+            Assert.Equal(new[] { "MySerial", "MySerial", "MySerial" },
+                Boxes.During(() => Assert.False(IT8510.Connect("/nonexistent/tty"))));
         }
 
         [Fact]
