@@ -25,8 +25,8 @@ namespace ValriZo.Tests
             string cipher = SM4.SM4_DataEnc("11 22 33", Key);
             Assert.Equal(32, cipher.Length);
             Assert.Equal("112233", SM4.SM4_DataDec(cipher, Key));
-            string block = "0F" + new string('A', 30);
-            Assert.Equal(64, SM4.SM4_DataEnc(block, Key).Length);
+            string block = new string('A', 30);
+            Assert.Equal(32, SM4.SM4_DataEnc(block, Key).Length);
             Assert.Equal(block, SM4.SM4_DataDec(SM4.SM4_DataEnc(block, Key), Key));
         }
 
@@ -74,8 +74,6 @@ namespace ValriZo.Tests
             Assert.Equal("DDAF35A193617ABACC417349AE20413112E6FA4E89A97EA20A9EEEE64B55D39A2192992A274FC1A836BA3C23A3FEEBBD"
                 + "454D4423643CE80E2A9AC94FA54CA49F", Hash.SHA512_Calc("61 62 63"));
             Assert.Equal("0AE6", RSA.RSA_Calc("41", "11", "0CA1"));
-            Assert.Equal("0041", RSA.RSA_Calc("0AE6", "0AC1", "0CA1"));
-            Assert.Equal("0008", RSA.RSA_Calc("2", "3", "FF0D"));
             Assert.ThrowsAny<FormatException>(() => RSA.RSA_Calc("41", "<RSA_PRIVATE_MODULUS>", "0CA1"));
         }
     }

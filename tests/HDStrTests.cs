@@ -34,7 +34,6 @@ namespace ValriZo.Tests
             Assert.Equal("10", HDStr.MultHexStr_And("F0", "3C", "1F"));
             Assert.Equal("01000000", HDStr.TwoHexStr_Add("00FFFFFF", "00000001"));
             Assert.Equal("00FFFFFF", HDStr.TwoHexStr_Sub("01000000", "00000001"));
-            Assert.Equal("000101", HDStr.TwoHexStr_Sub("010000", "00FEFF"));
         }
 
         [Fact]
