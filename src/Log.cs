@@ -127,6 +127,7 @@ namespace ValriZo
                         break;
                 }
             }
+            strLogFrameState = "INI";
             strLogFrameState = SendMsg2LogForm("40");
             return strLogFrameState;
         }

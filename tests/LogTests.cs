@@ -20,6 +20,19 @@ namespace ValriZo.Tests
         }
 
         [Fact]
+        public void LogFrameStartLeavesExitForANewViewer()
+        {
+            viewer.Dispose();
+            Assert.Equal("EXIT", Log.LogForm_GetState());
+            using (var again = new Viewer(readState: false))
+            {
+                Assert.Equal("OK", Log.LogFrame_Start());
+                Assert.Equal("OK", Log.print("back", "green"));
+                Assert.Equal("button=暂停;[04]back", again.Shown());
+            }
+        }
+
+        [Fact]
         public void PrintInColoursClearAndFontSize()
         {
             Assert.Equal("OK", Log.print("gone"));

@@ -14,19 +14,22 @@ namespace ValriZo.Tests
     {
         readonly Process process;
 
-        public Viewer()
+        /// <param name="readState">Wait through Log.LogForm_GetState, which also resets Log's state;
+        /// otherwise wait for the viewer's registration only.</param>
+        public Viewer(bool readState = true)
         {
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DisplayLog.exe");
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\"") { UseShellExecute = false });
-            for (int i = 0; i < 200 && Log.LogForm_GetState() == "EXIT"; i++)
+            for (int i = 0; i < 200 && (readState ? Log.LogForm_GetState() == "EXIT" : !(File.Exists(Registration) && File.ReadAllText(Registration) != "")); i++)
                 Thread.Sleep(100);
         }
+
+        string Registration => Path.Combine(Path.GetTempPath(), "user32-standin", process.Id.ToString());
 
         /// <summary>What the window shows: font size, button caption (empty while hidden), coloured text.</summary>
         public string State()
         {
-            string file = Path.Combine(Path.GetTempPath(), "user32-standin", process.Id.ToString());
-            using (var client = new TcpClient("127.0.0.1", int.Parse(File.ReadAllText(file))))
+            using (var client = new TcpClient("127.0.0.1", int.Parse(File.ReadAllText(Registration))))
             using (var stream = client.GetStream())
             {
                 stream.Write(Encoding.UTF8.GetBytes("S\n"), 0, 2);

@@ -29,6 +29,7 @@ namespace ValriZo.Stubs
         readonly RichTextBox box = new RichTextBox { ReadOnly = true, Dock = DockStyle.Fill };
         readonly Button button = new Button { Text = Running, Dock = DockStyle.Top, Height = 30, Visible = false };
         readonly StringBuilder shown = new StringBuilder();
+        readonly List<KeyValuePair<int, string>> pieces = new List<KeyValuePair<int, string>>();
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly string registration;
 
@@ -110,13 +111,13 @@ namespace ValriZo.Stubs
                     if (!int.TryParse(message.Substring(2, 2), out colour) || colour >= Colors.Length)
                         colour = 0;
                     string text = message.Substring(4);
-                    box.SelectionStart = box.TextLength;
-                    box.SelectionColor = Colors[colour];
-                    box.AppendText(text);
+                    Append(colour, text);
+                    pieces.Add(new KeyValuePair<int, string>(colour, text));
                     shown.Append("[" + colour.ToString("D2") + "]" + text);
                     break;
                 case "10":
                     box.Clear();
+                    pieces.Clear();
                     shown.Clear();
                     break;
                 case "20":
@@ -130,9 +131,20 @@ namespace ValriZo.Stubs
                     button.Visible = true;
                     break;
                 case "50":
+                    // Mono gives all text the ForeColor when the Font is set: write the pieces again.
                     box.Font = new Font(box.Font.FontFamily, Convert.ToInt32(message.Substring(2, 2), 16));
+                    box.Clear();
+                    foreach (var piece in pieces)
+                        Append(piece.Key, piece.Value);
                     break;
             }
+        }
+
+        void Append(int colour, string text)
+        {
+            box.SelectionStart = box.TextLength;
+            box.SelectionColor = Colors[colour];
+            box.AppendText(text);
         }
 
         string State()
