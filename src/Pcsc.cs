@@ -53,7 +53,7 @@ namespace ValriZo
         private static  int pcscContext = 0;
         private static  int CurrentReaderHandle = 0;
         private static int CurrentReaderIdx = -1;
-        private static string[] AllReaderNames;           //记录所有的读卡器名
+        private static string[] AllReaderNames = new string[0];           //记录所有的读卡器名
         private static string[] ActiveReaderNames = new string[0];        //记录工作的读卡器名
         private static int[] ActiveReaderHandles;         //记录工作的读卡器Handle
         private static int[] ActivepdwActiveProtocol;     //记录工作的读卡器pdwActiveProtocol
