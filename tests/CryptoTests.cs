@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -65,7 +66,9 @@ namespace ValriZo.Tests
         [Fact]
         public void PcInfoIsHexOfWhatThePcTells()
         {
-            Assert.Equal(HDStr.ByteArrary2HexStr(System.Text.Encoding.Default.GetBytes("unknowunknowunknow")), SM4.GetPcInfo());
+            string memTotal = File.ReadLines("/proc/meminfo").First(line => line.StartsWith("MemTotal:")).Split(' ').Reverse().Skip(1).First();
+            string info = System.Text.Encoding.Default.GetString(HDStr.HexStr2ByteArrary(SM4.GetPcInfo()));
+            Assert.EndsWith("-based PC" + ulong.Parse(memTotal) * 1024, info);
         }
 
         [Fact]
