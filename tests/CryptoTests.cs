@@ -66,7 +66,8 @@ namespace ValriZo.Tests
         [Fact]
         public void PcInfoIsHexOfWhatThePcTells()
         {
-            string memTotal = File.ReadLines("/proc/meminfo").First(line => line.StartsWith("MemTotal:")).Split(' ').Reverse().Skip(1).First();
+            string memTotal = File.ReadLines("/proc/meminfo").First(line => line.StartsWith("MemTotal:"))
+                .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1];
             string info = System.Text.Encoding.Default.GetString(HDStr.HexStr2ByteArrary(SM4.GetPcInfo()));
             Assert.EndsWith("-based PC" + ulong.Parse(memTotal) * 1024, info);
         }

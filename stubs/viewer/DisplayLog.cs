@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -28,7 +29,6 @@ namespace ValriZo.Stubs
 
         readonly RichTextBox box = new RichTextBox { ReadOnly = true, Dock = DockStyle.Fill };
         readonly Button button = new Button { Text = Running, Dock = DockStyle.Top, Height = 30, Visible = false };
-        readonly StringBuilder shown = new StringBuilder();
         readonly List<KeyValuePair<int, string>> pieces = new List<KeyValuePair<int, string>>();
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly string registration;
@@ -113,12 +113,10 @@ namespace ValriZo.Stubs
                     string text = message.Substring(4);
                     Append(colour, text);
                     pieces.Add(new KeyValuePair<int, string>(colour, text));
-                    shown.Append("[" + colour.ToString("D2") + "]" + text);
                     break;
                 case "10":
                     box.Clear();
                     pieces.Clear();
-                    shown.Clear();
                     break;
                 case "20":
                     int length = Convert.ToInt32(message.Substring(2, 2), 16);
@@ -149,7 +147,8 @@ namespace ValriZo.Stubs
 
         string State()
         {
-            return "font=" + box.Font.Size + ";button=" + (button.Visible ? button.Text : "") + ";" + shown;
+            return "font=" + box.Font.Size + ";button=" + (button.Visible ? button.Text : "") + ";"
+                + string.Concat(pieces.Select(piece => "[" + piece.Key.ToString("D2") + "]" + piece.Value));
         }
     }
 }
