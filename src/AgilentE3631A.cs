@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace ValriZo
@@ -218,8 +219,9 @@ namespace ValriZo
             try
             {
                 // Reads one byte at a time until LF or 1024 bytes. ReadByte blocks until the
-                // port's ReadTimeout, and a timeout lands in the catch, which shows a message and
-                // returns an empty string.
+                // port's ReadTimeout of 2 s, and a timeout lands in the catch, which shows a message
+                // and returns an empty string.
+                MySerial.ReadTimeout = 2000;
                 for (int i = 0; i < 1024; i++)
                 {
                     InBuffer[i] = (byte)MySerial.ReadByte();
@@ -262,14 +264,12 @@ namespace ValriZo
                 // checked nor capped.
                 CurrentInmA = CurrentInmA > 5000 ? 5000 : CurrentInmA;
                 // Both values are sent in volts with three decimals. For example 3300 mV and 1500
-                // mA give "APPL P6V, 3.300,1.500". ToString uses the current culture, so in a
-                // culture with a decimal comma the text becomes "3,300", and the extra comma
-                // changes the command's arguments.
-                ScpiCmd = "APPL P6V, " + ((double)VoltageInmV / 1000).ToString("F3") + "," + ((double)CurrentInmA / 1000).ToString("F3");
+                // mA give "APPL P6V, 3.300,1.500", with a decimal point in every culture.
+                ScpiCmd = "APPL P6V, " + ((double)VoltageInmV / 1000).ToString("F3", CultureInfo.InvariantCulture) + "," + ((double)CurrentInmA / 1000).ToString("F3", CultureInfo.InvariantCulture);
             }
             else
             {
-                ScpiCmd = "APPL P6V, " + ((double)VoltageInmV / 1000).ToString("F3");
+                ScpiCmd = "APPL P6V, " + ((double)VoltageInmV / 1000).ToString("F3", CultureInfo.InvariantCulture);
             }
             bool ret = SendSCPICmd(ScpiCmd);
             return ret;
@@ -343,11 +343,11 @@ namespace ValriZo
                 // On this output the current is capped at 1000 mA; zero leaves it out of the
                 // command.
                 CurrentInmA = CurrentInmA > 1000 ? 1000 : CurrentInmA;
-                ScpiCmd = "APPL P25V, " + ((double)VoltageInmV / 1000).ToString("F3") + "," + ((double)CurrentInmA / 1000).ToString("F3");
+                ScpiCmd = "APPL P25V, " + ((double)VoltageInmV / 1000).ToString("F3", CultureInfo.InvariantCulture) + "," + ((double)CurrentInmA / 1000).ToString("F3", CultureInfo.InvariantCulture);
             }
             else
             {
-                ScpiCmd = "APPL P25V, " + ((double)VoltageInmV / 1000).ToString("F3");
+                ScpiCmd = "APPL P25V, " + ((double)VoltageInmV / 1000).ToString("F3", CultureInfo.InvariantCulture);
             }
             bool ret = SendSCPICmd(ScpiCmd);
             return ret;
@@ -413,11 +413,11 @@ namespace ValriZo
             {
                 // Same 1000 mA cap as the P25V output; zero leaves the current out.
                 CurrentInmA = CurrentInmA > 1000 ? 1000 : CurrentInmA;
-                ScpiCmd = "APPL N25V, " + ((double)VoltageInmV / 1000).ToString("F3") + "," + ((double)CurrentInmA / 1000).ToString("F3");
+                ScpiCmd = "APPL N25V, " + ((double)VoltageInmV / 1000).ToString("F3", CultureInfo.InvariantCulture) + "," + ((double)CurrentInmA / 1000).ToString("F3", CultureInfo.InvariantCulture);
             }
             else
             {
-                ScpiCmd = "APPL N25V, " + ((double)VoltageInmV / 1000).ToString("F3");
+                ScpiCmd = "APPL N25V, " + ((double)VoltageInmV / 1000).ToString("F3", CultureInfo.InvariantCulture);
             }
             bool ret = SendSCPICmd(ScpiCmd);
             return ret;

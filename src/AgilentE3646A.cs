@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.IO.Ports;
 using System.Windows.Forms;
@@ -180,6 +181,7 @@ namespace ValriZo
             try
             {
                 int i;
+                MySerial.ReadTimeout = 2000;
                 for (i = 0; i < BufferSize; i++)//自己写while(1)函数时，一定要跳出来，设置最长值以跳出来
                 {
                     TempBytes[i] = (byte)(MySerial.ReadByte());//此函数从输入缓冲区读取一个同步的字节，它会阻塞，必须检验从回以后再运行到这句
@@ -214,11 +216,11 @@ namespace ValriZo
             if (CurrentInmA != 0)
             {
                 CurrentInmA = CurrentInmA > 5000 ? 5000 : CurrentInmA;
-                SCPICmd_P8V = "APPL " + (VoltageInmV / 1000.0).ToString("F3") + "," + (CurrentInmA / 1000.0).ToString("F3");
+                SCPICmd_P8V = "APPL " + (VoltageInmV / 1000.0).ToString("F3", CultureInfo.InvariantCulture) + "," + (CurrentInmA / 1000.0).ToString("F3", CultureInfo.InvariantCulture);
             }
             else
             {
-                SCPICmd_P8V = "APPL " + (VoltageInmV / 1000.0).ToString("F3");
+                SCPICmd_P8V = "APPL " + (VoltageInmV / 1000.0).ToString("F3", CultureInfo.InvariantCulture);
             }
 
             // The channel must be selected before APPL, or the setting goes to whichever output
@@ -261,11 +263,11 @@ namespace ValriZo
             if (CurrentInmA != 0)
             {
                 CurrentInmA = CurrentInmA > 1000 ? 1000 : CurrentInmA;
-                SCPICmd_P20V = "APPL " + (VoltageInmV / 1000.0).ToString("F3") + "," + (CurrentInmA / 1000.0).ToString("F3");
+                SCPICmd_P20V = "APPL " + (VoltageInmV / 1000.0).ToString("F3", CultureInfo.InvariantCulture) + "," + (CurrentInmA / 1000.0).ToString("F3", CultureInfo.InvariantCulture);
             }
             else
             {
-                SCPICmd_P20V = "APPL " + (VoltageInmV / 1000.0).ToString("F3");
+                SCPICmd_P20V = "APPL " + (VoltageInmV / 1000.0).ToString("F3", CultureInfo.InvariantCulture);
             }
             bool bOk = SendSCPICmd("INST OUT2");
             if (bOk)

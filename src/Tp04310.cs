@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.IO.Ports;
 
@@ -117,7 +118,7 @@ namespace ValriZo
         /// </summary>
         public static void SetTemperture(float Temperture)
         {
-            SendSCPICmd("SETP " + Temperture.ToString("F1"));
+            SendSCPICmd("SETP " + Temperture.ToString("F1", CultureInfo.InvariantCulture));
         }
         //---------------------------------------
         /// <summary>
@@ -131,7 +132,7 @@ namespace ValriZo
                 HDStr.DelayMs(100);
                 float Temper;
                 string AnsTemp = RecvSCPIData();
-                if(float.TryParse(AnsTemp, out Temper))
+                if(float.TryParse(AnsTemp, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Temper))
                 {
                     return Temper;
                 }

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ValriZo.Tests
@@ -11,12 +13,20 @@ namespace ValriZo.Tests
     {
         static string Port(string name) => Environment.GetEnvironmentVariable(name + "_PORT");
 
+        /// <summary>A culture that writes numbers with a decimal comma, as many test benches' PCs do.</summary>
+        static readonly CultureInfo DecimalComma = new CultureInfo("de-DE");
+
         [Fact]
         public void E3631APowerSupply()
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = DecimalComma;
             Assert.Equal(Port("E3631A"), AgilentE3631A.Connect(Port("E3631A")));
             try
             {
+                Task<string> unanswered = Task.Run(() => AgilentE3631A.RecvSCPIData());
+                Assert.Equal(new[] { "Agilent E3631A" }, Boxes.During(() => Assert.True(unanswered.Wait(5000))));
+                Assert.Equal("", unanswered.Result);
                 Assert.True(AgilentE3631A.P6V_SetValue(3300, 7000));
                 Assert.True(AgilentE3631A.P25V_SetValue(25000, 3000));
                 Assert.True(AgilentE3631A.N25V_SetValue(-500));
@@ -36,7 +46,7 @@ namespace ValriZo.Tests
                 Assert.True(AgilentE3631A.P25V_SetOutPut(false));
                 Assert.Equal("+0.00000000E+00", AgilentE3631A.N25V_Current_GetValue());
             }
-            finally { AgilentE3631A.DisConnect(); }
+            finally { AgilentE3631A.DisConnect(); CultureInfo.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -50,9 +60,14 @@ namespace ValriZo.Tests
         [Fact]
         public void E3646APowerSupply()
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = DecimalComma;
             Assert.Equal("", AgilentE3646A.Connect(Port("E3646A")));
             try
             {
+                Task<string> unanswered = Task.Run(() => AgilentE3646A.RecvSCPIData());
+                Assert.Equal(new[] { "Agilent E3646A" }, Boxes.During(() => Assert.True(unanswered.Wait(5000))));
+                Assert.Equal("", unanswered.Result);
                 Assert.True(AgilentE3646A.P8V_SetValue(5000, 7000));
                 Assert.True(AgilentE3646A.P20V_SetValue(15000, 3000));
                 Assert.True(AgilentE3646A.P8V_SetOutPut(true));
@@ -70,7 +85,7 @@ namespace ValriZo.Tests
                 Assert.True(AgilentE3646A.SendSCPICmd0("MEAS?"));
                 Assert.Equal("+0.00000000E+00", AgilentE3646A.RecvSCPIData());
             }
-            finally { AgilentE3646A.DisConnect(); }
+            finally { AgilentE3646A.DisConnect(); CultureInfo.CurrentCulture = culture; }
             Assert.Equal(new[] { "Agilent E3646A" }, Boxes.During(() => Assert.False(AgilentE3646A.SendSCPICmd("MEAS?"))));
         }
 
@@ -100,6 +115,8 @@ namespace ValriZo.Tests
         [Fact]
         public void TP04310TemperatureController()
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = DecimalComma;
             Assert.Equal("", TP04310.Connect(Port("TP04310")));
             try
             {
@@ -112,7 +129,7 @@ namespace ValriZo.Tests
                 Assert.True(TP04310.SendSCPICmd("SETN 10"));
                 Assert.Equal(-12.5f, TP04310.ReadTemperture());
             }
-            finally { TP04310.DisConnect(); }
+            finally { TP04310.DisConnect(); CultureInfo.CurrentCulture = culture; }
             Assert.Equal(new[] { "Temptronic TP04310" }, Boxes.During(() => Assert.Equal("", TP04310.Connect(""))));
         }
 
