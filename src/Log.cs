@@ -117,7 +117,7 @@ namespace ValriZo
                 Process.Start(Application.StartupPath + @"\Driver\DisplayLog.exe");
 
                 // Polls every 100 ms for at most about two seconds; if the window never appears
-                // the "40" send below still runs and waits on it.
+                // the "40" send below still runs, waits on it as long again, and gives EXIT.
                 for (int i = 0; i < 20; i++)//最长等待2秒,窗口出现时，返回
                 {
                     hwnd = FindWindow(null, "DisplayLogOfSmartCard");
@@ -135,6 +135,7 @@ namespace ValriZo
         static string SendMsg2LogForm(string strLog)
         {
             bool flagTurn = false;
+            int waitCount = 0;
             // Once the state is EXIT every later send returns at once without looking for the
             // window again; only LogFrame_Start or LogForm_GetState can move it out of EXIT.
             while (!flagTurn && strLogFrameState != "EXIT")
@@ -144,10 +145,13 @@ namespace ValriZo
                 int hwnd = FindWindow(null, "DisplayLogOfSmartCard");
                 if (hwnd == 0)
                 {
-                    // While still INI a missing window keeps the loop retrying, so a send before
-                    // the viewer first appears waits for it.
-                    if (strLogFrameState == "OK" || strLogFrameState == "PAUSE")
+                    // While still INI a missing window is looked for again every 100 ms for at
+                    // most about two seconds, so a send before the viewer first appears waits for
+                    // it; after that the state is EXIT.
+                    if (strLogFrameState == "OK" || strLogFrameState == "PAUSE" || ++waitCount > 20)
                         strLogFrameState = "EXIT";
+                    else
+                        Thread.Sleep(100);
                 }
                 else
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -24,6 +25,11 @@ namespace ValriZo.Tests
         {
             viewer.Dispose();
             Assert.Equal("EXIT", Log.LogForm_GetState());
+            // As at the program's start, before any viewer: a print waits about two seconds for one.
+            typeof(Log).GetField("strLogFrameState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "INI");
+            Task<string> early = Task.Run(() => Log.print("early"));
+            Assert.True(early.Wait(5000));
+            Assert.Equal("EXIT", early.Result);
             using (var again = new Viewer(readState: false))
             {
                 Assert.Equal("OK", Log.LogFrame_Start());
