@@ -36,21 +36,24 @@ namespace ValriZo
             byte[] bPubKey = HDStr.HexStr2ByteArrary(strPubKey);
             byte[] bData = HDStr.HexStr2ByteArrary(strData);
 
-            // Output buffer is fixed at 4096 bytes. The native call reports the used length
-            // through nOutDataLen.
-            byte[] outData = new byte[4096];
+            // The native call takes no buffer size, so the output buffer holds the plaintext's
+            // length plus 4096 bytes for the rest of the ciphertext. The native call reports the
+            // used length through nOutDataLen, and a failure gives an empty string.
+            byte[] outData = new byte[bData.Length + 4096];
             uint nInDataLen = (uint)bData.Length;
             uint nOutDataLen = 0;
             int ret = SM2Enc(bPubKey, bData, nInDataLen, outData, out nOutDataLen);
-            // Only the first nOutDataLen bytes are converted, so the rest of the 4096-byte buffer
-            // is not returned.
+            if (ret != 0)
+                return "";
+            // Only the first nOutDataLen bytes are converted, so the rest of the buffer is not
+            // returned.
             string strCiphertext = HDStr.ByteArrary2HexStr(outData, (int)nOutDataLen);
             return strCiphertext;
 
         }
         /// <summary>
         /// Decrypts hex ciphertext with a hex private key and returns the plaintext as hex, using
-        /// the same 4096-byte buffer scheme as SM2_Enc.
+        /// the same buffer scheme as SM2_Enc.
         /// </summary>
         public static string SM2_Dec(string strData, string strPriKey)
         {
@@ -59,10 +62,12 @@ namespace ValriZo
             byte[] bPriKey = HDStr.HexStr2ByteArrary(strPriKey);
             byte[] bData = HDStr.HexStr2ByteArrary(strData);
 
-            byte[] outData = new byte[4096];
+            byte[] outData = new byte[bData.Length + 4096];
             uint nInDataLen = (uint)bData.Length;
             uint nOutDataLen = 0;
             int ret = SM2Dec(bPriKey, bData, nInDataLen, outData, out nOutDataLen);
+            if (ret != 0)
+                return "";
             string strPalntext = HDStr.ByteArrary2HexStr(outData, (int)nOutDataLen);
             return strPalntext;
         }
@@ -79,8 +84,10 @@ namespace ValriZo
 
             byte[] signdata = new byte[256];
             int ret = SM2Gensig(signdata, bHashValue, bPriKey);
+            if (ret != 0)
+                return "";
             // Only the first 64 bytes of the 256-byte buffer are returned as the signature, which
-            // is 128 hex characters.
+            // is 128 hex characters; a failure gives an empty string.
             string strSignValue = HDStr.ByteArrary2HexStr(signdata, 64);
             return strSignValue;
         }

@@ -19,6 +19,8 @@ namespace ValriZo.Tests
             Assert.StartsWith("04", cipher);
             Assert.NotEqual(cipher, SM2.SM2_Enc("001122334455667788", Pub1));
             Assert.Equal("001122334455667788", SM2.SM2_Dec(cipher, Pri1));
+            string large = RNG.GenRandomHexString(5000);
+            Assert.Empty(Boxes.During(() => Assert.Equal(large, SM2.SM2_Dec(SM2.SM2_Enc(large, Pub1), Pri1))));
         }
 
         [Fact]
