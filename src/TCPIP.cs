@@ -4,6 +4,7 @@ using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 
 namespace ValriZo
 {
@@ -21,10 +22,12 @@ namespace ValriZo
         /// <returns></returns>
         public static string EncPc_ExAsciiData(string strIPAddr, int iPort, string AsciiStr_Send)//多字节数据交换 ASCii显示
         {
-            AsciiStr_Send = AsciiStr_Send.Replace(" ", "").Replace(",", "").Replace("\t", "");//支持带 , 和 " "，以及回车的HexStr_Send，支持Asii数据发送
+            // The text is sent as it is, spaces, commas and tabs included.
             Byte[] HexData = System.Text.Encoding.Default.GetBytes(AsciiStr_Send);
             string HexStr_Send = HDStr.ByteArrary2HexStr(HexData);
             string HexStr_Recv = EncPc_ExHexData(strIPAddr, iPort, HexStr_Send);
+            if (!Regex.IsMatch(HexStr_Recv, "^([0-9A-F]{2})*$"))//返回的是错误信息
+                return HexStr_Recv;
             Byte[] AsciiData = HDStr.HexStr2ByteArrary(HexStr_Recv);
             string AsciiStr_Recv = System.Text.Encoding.Default.GetString(AsciiData);
             return AsciiStr_Recv;
@@ -43,8 +46,9 @@ namespace ValriZo
             HexStr_Send = (HexStr_Send.Length / 2).ToString("X4") + HexStr_Send;//高4字节为发送数据的字节数
             string RetHexStr = Tcp_SencAndRecvMsg(strIPAddr, iPort, HexStr_Send);
             // A successful reply has its first 4 hex characters (the count) removed. A reply of 4
-            // characters or fewer, including an exception message, is returned as is.
-            if (RetHexStr.Length > 4)
+            // characters or fewer, or one that is not hex, such as an exception message, is
+            // returned as is.
+            if (RetHexStr.Length > 4 && Regex.IsMatch(RetHexStr, "^([0-9A-F]{2})+$"))
             {
                 return RetHexStr.Substring(4);//返回的结果的开头4字节为字节数
             }
@@ -60,9 +64,10 @@ namespace ValriZo
         /// </summary>
         public static string Tcp_SencAndRecvMsg(string strIPAddr, int iPort, string HexStr_Send)//单字节数据交换
         {
+            TcpClient TcpClientSend = null;
             try
             {
-                TcpClient TcpClientSend = new TcpClient(strIPAddr, iPort);
+                TcpClientSend = new TcpClient(strIPAddr, iPort);
                 IPEndPoint serverInfo = TcpClientSend.Client.RemoteEndPoint as IPEndPoint;
                 NetworkStream TcpStream = TcpClientSend.GetStream();//（本机和远端是整个网络）网络流，就可以象正常的IO流操作那样操作了
                 // The read waits at most 5 s before throwing, and that timeout ends up as the
@@ -88,6 +93,9 @@ namespace ValriZo
             catch (Exception ex)//1）对方主动断（关闭软件等）：程序会异常，进入到这个模块，
             //2)对方服务器软件关闭，本地不主动关闭，程序会异常，检测到关闭的时候就需要进行权限关闭了           
             {
+                // The connection, if it was made, is closed here too.
+                if (TcpClientSend != null)
+                    TcpClientSend.Close();
                 return ex.Message;
             }
         }

@@ -13,7 +13,7 @@ namespace ValriZo.Tests
         public void ExchangesWithTheMcu()
         {
             Assert.Equal("0011AABB", TCPIP.EncPc_ExHexData("127.0.0.1", Port, "00 11,AA\tBB"));
-            Assert.Equal("Hello", TCPIP.EncPc_ExAsciiData("127.0.0.1", Port, "Hello"));
+            Assert.Equal("Hello, MCU\tone", TCPIP.EncPc_ExAsciiData("127.0.0.1", Port, "Hello, MCU\tone"));
             Assert.Equal("0001C3", TCPIP.Tcp_SencAndRecvMsg("127.0.0.1", Port, "0001C3"));
         }
 
@@ -26,6 +26,8 @@ namespace ValriZo.Tests
             listener.Stop();
             string expected = Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", closedPort)).Message;
             Assert.Equal(expected, TCPIP.Tcp_SencAndRecvMsg("127.0.0.1", closedPort, "00020102"));
+            Assert.Equal(expected, TCPIP.EncPc_ExHexData("127.0.0.1", closedPort, "0102"));
+            Assert.Equal(expected, TCPIP.EncPc_ExAsciiData("127.0.0.1", closedPort, "Hi"));
         }
     }
 }
