@@ -277,6 +277,12 @@ namespace ValriZo
         public static string SM4_DataEnc(string strData, string strKey)
         {
             strData = strData.Replace(" ", "").Replace("\t", "").Replace(",", "");
+            // The length header is one byte, so the data holds at most 255 bytes.
+            if (strData.Length / 2 > 255)
+            {
+                HDStr.MsgBox("Length of Data is more than 255Byte !" + "\r\n该出错字符串为：" + strData);
+                return "";
+            }
             strData = (strData.Length / 2).ToString("X2") + strData;
             if (strData.Length % 32 > 0)
             {
@@ -451,6 +457,12 @@ namespace ValriZo
         public static string SM4S_DataEnc(string strData, string strKey)
         {
             strData = strData.Replace(" ", "").Replace("\t", "").Replace(",", "");
+            // The length header is one byte, so the data holds at most 255 bytes.
+            if (strData.Length / 2 > 255)
+            {
+                HDStr.MsgBox("Length of Data is more than 255Byte !" + "\r\n该出错字符串为：" + strData);
+                return "";
+            }
             strData = (strData.Length / 2).ToString("X2") + strData;
             if (strData.Length % 32 > 0)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace ValriZo.Tests
@@ -51,6 +52,9 @@ namespace ValriZo.Tests
             Assert.Equal(new[] { "Info" }, Boxes.During(() => Assert.Equal("", SM4.SM4_Enc(Key, "0011"))));
             Assert.Equal(new[] { "Info" }, Boxes.During(() => Assert.Equal("", SM4.SM4_Dec("0011", Key))));
             Assert.Equal(new[] { "Info" }, Boxes.During(() => Assert.Equal("", SM4.SM4_Mac("00", "0011"))));
+            Task<string> overLengthHeader = Task.Run(() => SM4.SM4_DataEnc(new string('A', 512), Key));
+            Assert.Equal(new[] { "Info" }, Boxes.During(() => Assert.True(overLengthHeader.Wait(5000))));
+            Assert.Equal("", overLengthHeader.Result);
         }
 
         [Fact]
@@ -61,6 +65,9 @@ namespace ValriZo.Tests
             Assert.ThrowsAny<Exception>(() => SM4.SM4S_DataEnc("1122", Key));
             Assert.ThrowsAny<Exception>(() => SM4.SM4S_DataDec(Key, Key));
             Assert.ThrowsAny<Exception>(() => SM4.SM4S_Mac("1122", Key));
+            Task<string> overLengthHeader = Task.Run(() => SM4.SM4S_DataEnc(new string('A', 512), Key));
+            Assert.Equal(new[] { "Info" }, Boxes.During(() => Assert.True(overLengthHeader.Wait(5000))));
+            Assert.Equal("", overLengthHeader.Result);
         }
 
         [Fact]
