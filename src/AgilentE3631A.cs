@@ -219,8 +219,8 @@ namespace ValriZo
             try
             {
                 // Reads one byte at a time until LF or 1024 bytes. ReadByte blocks until the
-                // port's ReadTimeout of 2 s, and a timeout lands in the catch, which shows a message
-                // and returns an empty string.
+                // port's ReadTimeout, and a timeout lands in the catch, which shows a message and
+                // returns an empty string.
                 MySerial.ReadTimeout = 2000;
                 for (int i = 0; i < 1024; i++)
                 {
