@@ -312,11 +312,11 @@ namespace ValriZo
         /// <param name="B_DbmS"></param>
         public static void Stran_Set(double A_DbmA, double A_DbmS, double B_DbmA, double B_DbmS)
         {
-            string TrueStr = HDStr.HexStr_Antitone(((UInt32)(A_DbmA * 10)).ToString("X8"));
-            string FalseStr = HDStr.HexStr_Antitone(((UInt32)(B_DbmA * 10)).ToString("X8"));
-            string ImproveStr = HDStr.HexStr_Antitone(((UInt32)(A_DbmS * 10)).ToString("X4"));
-            string ReduceStr = HDStr.HexStr_Antitone(((UInt32)(B_DbmS * 10)).ToString("X4"));
-            SendAndRecive("32", TrueStr + ImproveStr + FalseStr + ReduceStr);
+            string A_CurrentStr = HDStr.HexStr_Antitone(((UInt32)(A_DbmA * 10)).ToString("X8"));
+            string B_CurrentStr = HDStr.HexStr_Antitone(((UInt32)(B_DbmA * 10)).ToString("X8"));
+            string A_TimeStr = HDStr.HexStr_Antitone(((UInt32)(A_DbmS * 10)).ToString("X4"));
+            string B_TimeStr = HDStr.HexStr_Antitone(((UInt32)(B_DbmS * 10)).ToString("X4"));
+            SendAndRecive("32", A_CurrentStr + A_TimeStr + B_CurrentStr + B_TimeStr);
         }
     }
 }
