@@ -47,7 +47,7 @@ namespace ValriZo
                             out int pdwProtocol, Byte[] pbAtr, ref int pbcAtrLen);
 
         [System.Runtime.InteropServices.DllImport("WinScard.dll")]
-        public static extern int SCardGetAttrib(int hContext, uint dwAttrId, byte[] bytRecvAttr, ref int nRecLen);
+        public static extern int SCardGetAttrib(int hCard, uint dwAttrId, byte[] bytRecvAttr, ref int nRecLen);
         #endregion
         //--------------------------------------------------
         private static  int pcscContext = 0;
@@ -91,9 +91,9 @@ namespace ValriZo
                 int[] TempActivepdwActiveProtocol = new int[10];
                 for (int i = 0; i < AllReaderNames.Length; i++)
                 {
-                    string CsnStr = ConnectCard(AllReaderNames[i]);
+                    string CardATR = ConnectCard(AllReaderNames[i]);
 
-                    if (CsnStr.Length > 0)
+                    if (CardATR.Length > 0)
                     {
                         TempActiveReaderNames[ActiveReaderCnt] = AllReaderNames[i];
                         TempActiveReaderHandles[ActiveReaderCnt] = CurrentReaderHandle;
@@ -136,14 +136,11 @@ namespace ValriZo
             {
                 if (DisplayLevel > 0)
                 {
-                    if (ActiveReaderNames.Length > 0)
+                    for (int i = 0; i < ActiveReaderNames.Length; i++)
                     {
-                        for (int i = 0; i < ActiveReaderNames.Length; i++)
-                        {
-                            Log.printLine("PCSC" + i.ToString() + " = " + ActiveReaderNames[i], "red");
-                        }
-                        Log.printLine("-----------------------------------------------------------", "red");
+                        Log.printLine("PCSC" + i.ToString() + " = " + ActiveReaderNames[i], "red");
                     }
+                    Log.printLine("-----------------------------------------------------------", "red");
                 }
             }
             else
@@ -346,13 +343,12 @@ namespace ValriZo
             if (RetVal != 0)
                 return "";
             int RecvLen = 255;
-            System.UInt32 dwControl = SCARD_ATTR_ATR_STRING;
             Byte[] pbRecv = new Byte[1024];
-            RetVal = SCardGetAttrib(CurrentReaderHandle, dwControl, pbRecv, ref RecvLen);
+            RetVal = SCardGetAttrib(CurrentReaderHandle, SCARD_ATTR_ATR_STRING, pbRecv, ref RecvLen);
             if (RetVal != 0)
                 return "";
-            string CsnStr = HDStr.ByteArrary2HexStr(pbRecv, RecvLen);
-            return CsnStr;
+            string CardATR = HDStr.ByteArrary2HexStr(pbRecv, RecvLen);
+            return CardATR;
         }
         /// <summary>
         /// 断开连接
@@ -360,8 +356,7 @@ namespace ValriZo
         static void DisConnectCard()
         {
             const int SCARD_UNPOWER_CARD = 2;
-            const int disp = SCARD_UNPOWER_CARD;
-            SCardDisconnect(CurrentReaderHandle, disp);
+            SCardDisconnect(CurrentReaderHandle, SCARD_UNPOWER_CARD);
         }
         /// <summary>
         /// 列出所有的读卡器名
@@ -395,7 +390,7 @@ namespace ValriZo
             string[] RetList = new string[readerList.Count];
             for (int i = 0; i < readerList.Count; i++)
             {
-                RetList[i] = readerList[i].ToString();
+                RetList[i] = readerList[i];
             }
             return RetList;
         }
