@@ -63,11 +63,7 @@ namespace ValriZo
             catch (Exception ex)
             {
                 if (DisplayLevel > 0)
-                {
-                    if (DisplayLevel > 0)
-                        MsgBox(ex.Message);
-                    return 0;
-                }
+                    MsgBox(ex.Message);
                 return 0;
             }
         }

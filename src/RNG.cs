@@ -24,7 +24,7 @@ namespace ValriZo
             while (ByteCnt > 0)
             {
                 ByteCnt--;
-                str += (ran.Next() % 256).ToString("X2"); ;
+                str += (ran.Next() % 256).ToString("X2");
             }
             return str;
         }
