@@ -68,7 +68,6 @@ namespace ValriZo
             try
             {
                 TcpClientSend = new TcpClient(strIPAddr, iPort);
-                IPEndPoint serverInfo = TcpClientSend.Client.RemoteEndPoint as IPEndPoint;
                 NetworkStream TcpStream = TcpClientSend.GetStream();//（本机和远端是整个网络）网络流，就可以象正常的IO流操作那样操作了
                 // The read waits at most 5 s before throwing, and that timeout ends up as the
                 // returned message.
@@ -81,10 +80,10 @@ namespace ValriZo
 
                 // A single Read returns only what has arrived so far, up to 2048 bytes. A reply
                 // split across packets is not reassembled.
-                int AsRedNum = TcpStream.Read(HexBuf, 0, HexBuf.Length);//当没有待读数据时，这个方法会等待到5S，超时后抛出异常
-                if (AsRedNum > 0)
+                int ReadNum = TcpStream.Read(HexBuf, 0, HexBuf.Length);//当没有待读数据时，这个方法会等待到5S，超时后抛出异常
+                if (ReadNum > 0)
                 {
-                    HexStr_Recv = HDStr.ByteArrary2HexStr(HexBuf, AsRedNum);
+                    HexStr_Recv = HDStr.ByteArrary2HexStr(HexBuf, ReadNum);
                 }
                 TcpStream.Close();
                 TcpClientSend.Close();

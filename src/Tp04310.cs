@@ -63,7 +63,7 @@ namespace ValriZo
                        System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     return false;
                 }
-                Byte[] SendBytes = System.Text.Encoding.ASCII.GetBytes((strCmd) + '\n');
+                Byte[] SendBytes = System.Text.Encoding.ASCII.GetBytes(strCmd + '\n');
                 MySerial.DiscardInBuffer();
                 MySerial.DiscardOutBuffer();
                 MySerial.Write(SendBytes, 0, SendBytes.Length);
@@ -91,7 +91,6 @@ namespace ValriZo
         {
             byte[] ReceBytes = new byte[1024];
             int StrCntInBuf = 0;
-            DateTime StartTime = DateTime.Now;
             try
             {
                 MySerial.ReadTimeout = 2000;
