@@ -134,11 +134,11 @@ namespace ValriZo
 
         static string SendMsg2LogForm(string strLog)
         {
-            bool flagTurn = false;
+            bool flagSent = false;
             int waitCount = 0;
             // Once the state is EXIT every later send returns at once without looking for the
             // window again; only LogFrame_Start or LogForm_GetState can move it out of EXIT.
-            while (!flagTurn && strLogFrameState != "EXIT")
+            while (!flagSent && strLogFrameState != "EXIT")
             {
                 // The window is looked up again on every pass, so a viewer closed mid-wait ends
                 // the loop through the EXIT state instead of spinning.
@@ -157,8 +157,8 @@ namespace ValriZo
                 {
                     // A viewer is treated as paused when no child window with this caption is
                     // found; any other layout of the viewer also reads as paused.
-                    int hwndpuse = FindWindowEx(hwnd, 0, null, "暂停");
-                    if (hwndpuse == 0)
+                    int hwndPause = FindWindowEx(hwnd, 0, null, "暂停");
+                    if (hwndPause == 0)
                         strLogFrameState = "PAUSE";
                     else
                         strLogFrameState = "OK";
@@ -183,7 +183,7 @@ namespace ValriZo
                             // the terminating zero that the LPStr marshalling adds.
                             copydatastruct.cbData = Encoding.Default.GetBytes(strLog).Length + 1;
                             SendMessage(hwnd, WM_COPYDATA, 0, ref copydatastruct);
-                            flagTurn = true;
+                            flagSent = true;
                         }
                     }
                     // Control commands go through even while paused, so a pause or clear is never
@@ -194,7 +194,7 @@ namespace ValriZo
                         copydatastruct.lpData = strLog;
                         copydatastruct.cbData = Encoding.Default.GetBytes(strLog).Length + 1;
                         SendMessage(hwnd, WM_COPYDATA, 0, ref copydatastruct);
-                        flagTurn = true;
+                        flagSent = true;
                     }
                 }
             }
@@ -209,8 +209,8 @@ namespace ValriZo
                 strLogFrameState = "EXIT";
             else
             {
-                int hwndpuse = FindWindowEx(hwnd, 0, null, "暂停");
-                if (hwndpuse == 0)
+                int hwndPause = FindWindowEx(hwnd, 0, null, "暂停");
+                if (hwndPause == 0)
                     strLogFrameState = "PAUSE";
                 else
                     strLogFrameState = "OK";

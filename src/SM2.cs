@@ -68,8 +68,8 @@ namespace ValriZo
             int ret = SM2Dec(bPriKey, bData, nInDataLen, outData, out nOutDataLen);
             if (ret != 0)
                 return "";
-            string strPalntext = HDStr.ByteArrary2HexStr(outData, (int)nOutDataLen);
-            return strPalntext;
+            string strPlaintext = HDStr.ByteArrary2HexStr(outData, (int)nOutDataLen);
+            return strPlaintext;
         }
 
         /// <summary>
