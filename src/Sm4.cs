@@ -17,10 +17,10 @@ namespace ValriZo
     public class SM4
     {
         [DllImport(".\\Driver\\SharpErr.dat", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int SM1Enc(byte[] pKeyBuf, byte[] pDataBuf, int DataLen, byte[] pRstBuf, ref int RstRstLen, byte[] StrMsg);
+        private static extern int SM1Enc(byte[] pKeyBuf, byte[] pDataBuf, int DataLen, byte[] pRstBuf, ref int RstLen, byte[] StrMsg);
 
         [DllImport(".\\Driver\\SharpErr.dat", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int SM1Dec(byte[] pKeyBuf, byte[] pDataBuf, int DataLen, byte[] pRstBuf, ref int RstRstLen, byte[] StrMsg);
+        private static extern int SM1Dec(byte[] pKeyBuf, byte[] pDataBuf, int DataLen, byte[] pRstBuf, ref int RstLen, byte[] StrMsg);
         //----------------------------------------------------------------
         #region //--SM4相关程序-----------------------------------------------
         //----------------------------------------------------------------
@@ -342,15 +342,15 @@ namespace ValriZo
         {
             byte[] InData = HDStr.HexStr2ByteArrary(StrHexData);
             byte[] KeyBuf = HDStr.HexStr2ByteArrary(StrHexKey);
-            int RstRstLen = 0;
+            int RstLen = 0;
             byte[] pRstBuf = new byte[1024];
             byte[] StrMsg = new byte[32];
             byte[] StrName = Encoding.ASCII.GetBytes("SM1Enc");
             Buffer.BlockCopy(StrName, 0, StrMsg, 0, StrName.Length);
 
-            int ret = SM1Enc(KeyBuf, InData, 16, pRstBuf, ref RstRstLen, StrMsg);
-            RstRstLen = (ret == 0) ? RstRstLen : 0;
-            string StrHexData_Out = HDStr.ByteArrary2HexStr(pRstBuf, RstRstLen);
+            int ret = SM1Enc(KeyBuf, InData, 16, pRstBuf, ref RstLen, StrMsg);
+            RstLen = (ret == 0) ? RstLen : 0;
+            string StrHexData_Out = HDStr.ByteArrary2HexStr(pRstBuf, RstLen);
             return StrHexData_Out;
         }
         //----------------------------------------------------------------
@@ -359,15 +359,15 @@ namespace ValriZo
         {
             byte[] InData = HDStr.HexStr2ByteArrary(StrHexData);
             byte[] KeyBuf = HDStr.HexStr2ByteArrary(StrHexKey);
-            int RstRstLen = 0;
+            int RstLen = 0;
             byte[] pRstBuf = new byte[1024];
             byte[] StrMsg = new byte[32];
             byte[] StrName = Encoding.ASCII.GetBytes("SM1Dec");
             Buffer.BlockCopy(StrName, 0, StrMsg, 0, StrName.Length);
 
-            int ret = SM1Dec(KeyBuf, InData, 16, pRstBuf, ref RstRstLen, StrMsg);
-            RstRstLen = (ret == 0) ? RstRstLen : 0;
-            string StrHexData_Out = HDStr.ByteArrary2HexStr(pRstBuf, RstRstLen);
+            int ret = SM1Dec(KeyBuf, InData, 16, pRstBuf, ref RstLen, StrMsg);
+            RstLen = (ret == 0) ? RstLen : 0;
+            string StrHexData_Out = HDStr.ByteArrary2HexStr(pRstBuf, RstLen);
             return StrHexData_Out;
         }
 
