@@ -22,7 +22,6 @@ namespace ValriZo
         /// <returns></returns>
         public static string EncPc_ExAsciiData(string strIPAddr, int iPort, string AsciiStr_Send)//多字节数据交换 ASCii显示
         {
-            // The text is sent as it is, spaces, commas and tabs included.
             Byte[] HexData = System.Text.Encoding.Default.GetBytes(AsciiStr_Send);
             string HexStr_Send = HDStr.ByteArrary2HexStr(HexData);
             string HexStr_Recv = EncPc_ExHexData(strIPAddr, iPort, HexStr_Send);
@@ -92,7 +91,6 @@ namespace ValriZo
             catch (Exception ex)//1）对方主动断（关闭软件等）：程序会异常，进入到这个模块，
             //2)对方服务器软件关闭，本地不主动关闭，程序会异常，检测到关闭的时候就需要进行权限关闭了           
             {
-                // The connection, if it was made, is closed here too.
                 if (TcpClientSend != null)
                     TcpClientSend.Close();
                 return ex.Message;
